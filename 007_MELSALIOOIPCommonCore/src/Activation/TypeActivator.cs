@@ -1,9 +1,10 @@
 using System;
-using System.Linq.Expressions;
 using MELSALIO.OIP.Common.Core.Validation;
 
 namespace MELSALIO.OIP.Common.Core.Activation
 {
+    using System.Linq.Expressions;
+
     public static class TypeActivator
     {
         public static Func<TBase> Create<TBase>(Type instanceType) where TBase : class

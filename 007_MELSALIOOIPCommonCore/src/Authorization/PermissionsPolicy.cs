@@ -9,9 +9,9 @@ namespace MELSALIO.OIP.Common.Core.Authorization
     {
         public Guid Id { get; set; }
 
-        public DateTime CreationDate { get; set; }
+        public System.DateTime CreationDate { get; set; }
 
-        public DateTime ModifiedDate { get; set; }
+        public System.DateTime ModifiedDate { get; set; }
 
         public string Issuer { get; set; }
 

@@ -18,7 +18,7 @@ namespace MELSALIO.OIP.Common.Core.Diagnostics
 
         #endregion
 
-        readonly System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+        readonly System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 
         ~Stopwatch()
         {

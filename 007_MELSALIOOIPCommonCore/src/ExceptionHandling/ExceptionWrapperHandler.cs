@@ -53,6 +53,32 @@ namespace MELSALIO.OIP.Common.Core.ExceptionHandling
             return Invoke<Exception, TThrow, TResult>(func, exceptionMapFunc);
         }
 
+        public static TResult Invoke<TCatch, TThrow, TResult>(Func<TResult> func, string errorMessage = null)
+            where TCatch : Exception where TThrow : Exception
+        {
+            try
+            {
+                return func.Invoke();
+            }
+            catch (TCatch e)
+            {
+                throw CreateException<TThrow>(errorMessage, e);
+            }
+        }
+
+        public static TResult Invoke<TCatch, TThrow, TResult>(Func<TResult> func, Func<TCatch, TThrow> exceptionMapFunc)
+            where TCatch : Exception where TThrow : Exception
+        {
+            try
+            {
+                return func.Invoke();
+            }
+            catch (TCatch e)
+            {
+                throw exceptionMapFunc.Invoke(e);
+            }
+        }
+
         public static Task InvokeAsync<TCatch, TThrow>(Func<Task> actionAsync, string errorMessage = null)
             where TCatch : Exception where TThrow : Exception
         {

@@ -8,7 +8,7 @@ namespace MELSALIO.OIP.Common.Core.Expression
         /// <summary>
         /// For () =&gt; obj.Prop this returns "Prop".
         /// </summary>
-        public static string GetName<T>(Expression<Func<T>> argumentExpression)
+        public static string GetName<T>(this Expression<Func<T>> argumentExpression)
         {
             if (argumentExpression == null)
                 return null;

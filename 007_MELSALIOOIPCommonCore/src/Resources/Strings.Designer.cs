@@ -57,7 +57,7 @@ namespace MELSALIO.OIP.Common.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Property &apos;{0}&apos; of type &apos;{1}&apos; is NOT comparable..
+        ///   Looks up a localized string similar to Property &apos;{0}&apos; is NOT comparable..
         /// </summary>
         internal static string PropertyNotComparableFormat {
             get {
@@ -66,7 +66,7 @@ namespace MELSALIO.OIP.Common.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Property &apos;{0}&apos; of type &apos;{1}&apos; NOT found in entity with type {2}..
+        ///   Looks up a localized string similar to Property &apos;{0}&apos; NOT found in entity..
         /// </summary>
         internal static string PropertyNotFoundFormat {
             get {

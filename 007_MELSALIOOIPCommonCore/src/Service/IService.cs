@@ -1,0 +1,12 @@
+namespace MELSALIO.OIP.Common.Core.Service
+{
+    /// <summary>
+    /// A service that can be started and stopped.
+    /// </summary>
+    public interface IService
+    {
+        void Start();
+
+        void Stop();
+    }
+}

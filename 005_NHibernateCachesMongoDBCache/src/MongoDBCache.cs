@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 using log4net;
 using NHibernate.Cache;
@@ -319,6 +321,41 @@ namespace NHibernate.Caches.MongoDBCache
         {
             string hashCode = GetAlternateKeyHash(key);
             Console.WriteLine(string.Format("Unlock------Key:{0}", hashCode));
+        }
+
+        public Task ClearAsync(CancellationToken cancellationToken)
+        {
+            Clear();
+            return Task.CompletedTask;
+        }
+
+        public Task<object> GetAsync(object key, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(Get(key));
+        }
+
+        public Task LockAsync(object key, CancellationToken cancellationToken)
+        {
+            Lock(key);
+            return Task.CompletedTask;
+        }
+
+        public Task PutAsync(object key, object value, CancellationToken cancellationToken)
+        {
+            Put(key, value);
+            return Task.CompletedTask;
+        }
+
+        public Task RemoveAsync(object key, CancellationToken cancellationToken)
+        {
+            Remove(key);
+            return Task.CompletedTask;
+        }
+
+        public Task UnlockAsync(object key, CancellationToken cancellationToken)
+        {
+            Unlock(key);
+            return Task.CompletedTask;
         }
         #endregion
     }

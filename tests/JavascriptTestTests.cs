@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("server")]
     public class JavascriptTestTests
     {
         [Fact]

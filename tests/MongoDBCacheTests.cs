@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("server")]
     public class MongoDBCacheTests
     {
         static IMongoDatabase database;
@@ -19,7 +20,7 @@ namespace Tests
         static ICache Build(string pattern)
         {
             database = Server.Start().GetDatabase("cacheTests");
-            var properties = new Dictionary<string, string> { { "mongodb.dasebaseName", "cacheTests" }, { "mongodb.pattern", pattern } };
+            var properties = new Dictionary<string, string> { { "mongodb.dasebaseName", "cacheTests" }, { "mongodb.pattern", pattern }, { "regionPrefix", "shop:" } };
             return new MongoDBCacheProvider().BuildCache("products", properties);
         }
 
@@ -46,11 +47,11 @@ namespace Tests
                 Assert.Equal(value.ToString(), back.ToString());
             }
             Assert.Equal(new List<object> { 1, "a" }, (List<object>)cache.Get(Key("p1")));
-            Assert.Equal("List`1", Stored("Shop_Product", "products@Shop.Product#p1")["Type"].AsString);
+            Assert.Equal("List`1", Stored("Shop_Product", "shop:products@Shop.Product#p1")["Type"].AsString);
 
             cache.Remove(Key("p1"));
             Assert.Null(cache.Get(Key("p1")));
-            Assert.Null(Stored("Shop_Product", "products@Shop.Product#p1"));
+            Assert.Null(Stored("Shop_Product", "shop:products@Shop.Product#p1"));
             Assert.Null(cache.Get(Key("never put")));
         }
 
@@ -59,11 +60,11 @@ namespace Tests
         {
             var id = new string('x', 128);
             Build("^Shop\\.").Put(Key(id), 1L);
-            var hash = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("products@Shop.Product#" + id)));
+            var hash = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("shop:products@Shop.Product#" + id)));
             Assert.Equal("Int64", Stored("Shop_Product", hash)["Type"].AsString);
 
             Build("^Other\\.").Put(Key("short id"), 2L);
-            Assert.NotNull(Stored("defaultTbl", "products@Shop.Product#short-id"));
+            Assert.NotNull(Stored("defaultTbl", "shop:products@Shop.Product#short-id"));
         }
 
         [Fact]

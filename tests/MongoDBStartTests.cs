@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("server")]
     public class MongoDBStartTests
     {
         static BsonDocument Command(IMongoClient client, string name)

@@ -12,6 +12,21 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
+    /// The tests that use the server; it is stopped after the last of them.
+    /// </summary>
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerCollection.Stopper>
+    {
+        public class Stopper : IDisposable
+        {
+            public void Dispose()
+            {
+                Server.Stop();
+            }
+        }
+    }
+
+    /// <summary>
     /// Puts stubs/bin on PATH and shares one server, started through MongoDBStart.StartMongoDB itself.
     /// </summary>
     public static class Server
@@ -23,7 +38,6 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Directory.CreateDirectory(MongoPath);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Stop();
         }
 
         public static IMongoClient Start()

@@ -192,9 +192,9 @@ class Server
                 return Update(Collection(db, command[0].AsString), command["updates"].AsBsonArray);
             case "delete":
                 var deleted = 0;
+                var collection = Collection(db, command[0].AsString);
                 foreach (BsonDocument delete in command["deletes"].AsBsonArray)
                 {
-                    var collection = Collection(db, command[0].AsString);
                     var matches = collection.Where(d => Matches(d, delete["q"].AsBsonDocument)).ToList();
                     foreach (var match in matches.Take(delete["limit"].ToInt32() == 1 ? 1 : matches.Count))
                     {

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using NHibernate;
@@ -55,16 +58,61 @@ namespace Tests
             Assert.Null(cache.Get(Key("never put")));
         }
 
+        [Serializable]
+        public class NotACacheEntry
+        {
+            public static bool Made;
+
+            [OnDeserialized]
+            void Deserialized(StreamingContext context)
+            {
+                Made = true;
+            }
+        }
+
+        [Fact]
+        public void GetMakesNoObjectOfATypeTheCacheDoesNotStore()
+        {
+            var cache = Build("^Shop\\.");
+            var stored = new BsonDocument { { "Key", "shop:products@Shop.Product#p2" }, { "Type", "CacheEntry" }, { "Value", SerializeHelper.BinarySerialize(new NotACacheEntry()) } };
+            database.GetCollection<BsonDocument>("Shop_Product").InsertOne(stored);
+            Assert.Null(cache.Get(Key("p2")));
+            Assert.False(NotACacheEntry.Made);
+        }
+
         [Fact]
         public void KeysOf128CharactersOrMoreAreHashedAndTheCollectionFollowsThePattern()
         {
             var id = new string('x', 128);
-            Build("^Shop\\.").Put(Key(id), 1L);
+            var cache = Build("^Shop\\.");
+            cache.Put(Key(id), 1L);
             var hash = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("shop:products@Shop.Product#" + id)));
             Assert.Equal("Int64", Stored("Shop_Product", hash)["Type"].AsString);
+            cache.Put("Orders", 3L);
+            Assert.NotNull(Stored("defaultTbl", "shop:products@Orders"));
 
             Build("^Other\\.").Put(Key("short id"), 2L);
             Assert.NotNull(Stored("defaultTbl", "shop:products@Shop.Product#short-id"));
+        }
+
+        [Fact]
+        public void KeysHashedOnSeveralThreadsAtOnceHashAlike()
+        {
+            var cache = Build("");
+            var id = new string('x', 128);
+            var hash = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("shop:products@Shop.Product#" + id)));
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Parallel.For(0, 2000, i => cache.Lock(Key(id)));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal(new[] { "Lock------Key:" + hash }, output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Distinct());
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -8,6 +9,8 @@ using System.Threading.Tasks;
 using log4net;
 using NHibernate.Cache;
 using NHibernate.Cache.Entry;
+using NHibernate.Intercept;
+using NHibernate.Properties;
 
 using MongoDB;
 
@@ -23,6 +26,7 @@ namespace NHibernate.Caches.MongoDBCache
         private readonly Mongo mongo;
         private readonly IMongoDatabase db;
 
+        [ThreadStatic]
         private static MD5 md5;
 
         private static readonly ILog log = LogManager.GetLogger(typeof(MongoDBCache));
@@ -144,26 +148,34 @@ namespace NHibernate.Caches.MongoDBCache
         }
 
         /// <summary>
-        ///  Derives the table name from the entity or role name of the key.
+        ///  Derives the table name from the entity or role name of the key; any other key gets the default table.
         /// </summary>
         /// <param name="key"></param>
-        private void GenerateTableName(object key)
+        /// <returns>The table for this key alone, which no earlier or concurrent call can change.</returns>
+        private string GenerateTableName(object key)
         {
+            string tableName = "defaultTbl";
             if (key is CacheKey)
             {
                 CacheKey cacheKey = (CacheKey)key;
 
                 if (System.Text.RegularExpressions.Regex.IsMatch(cacheKey.EntityOrRoleName, _pattern))
                 {
-                    _tableName = cacheKey.EntityOrRoleName.Replace(".", "_");
+                    tableName = cacheKey.EntityOrRoleName.Replace(".", "_");
                 }
             }
+            _tableName = tableName;
+            return tableName;
         }
 
         public void Dispose()
         {
-            mongo.Disconnect();
-            mongo.Dispose();
+            if (mongo != null)
+            {
+                mongo.Disconnect();
+                mongo.Dispose();
+            }
+            GC.SuppressFinalize(this);
         }
 
         #endregion
@@ -181,6 +193,7 @@ namespace NHibernate.Caches.MongoDBCache
         public void Destroy()
         {
             Console.WriteLine("Destroy");
+            Dispose();
         }
 
         /// <summary>
@@ -193,9 +206,9 @@ namespace NHibernate.Caches.MongoDBCache
         public object Get(object key)
         {
             string hashCode = GetAlternateKeyHash(key);
-            GenerateTableName(key);
+            string tableName = GenerateTableName(key);
             Console.WriteLine(string.Format("Get------Key:{0}", hashCode));
-            IMongoCollection<Document> collection = db.GetCollection<Document>(TableName);
+            IMongoCollection<Document> collection = db.GetCollection<Document>(tableName);
             IDictionary<string, object> pros = new Dictionary<string, object>();
             pros.Add("Key", hashCode);
             Document document = new Document(pros);
@@ -268,11 +281,11 @@ namespace NHibernate.Caches.MongoDBCache
             }
 
             string hashCode = GetAlternateKeyHash(key);
-            GenerateTableName(key);
+            string tableName = GenerateTableName(key);
 
             Console.WriteLine(string.Format("Put------Key:{0}, Value:{1}", hashCode, value.ToString()));
 
-            IMongoCollection<Document> collection = db.GetCollection<Document>(TableName);
+            IMongoCollection<Document> collection = db.GetCollection<Document>(tableName);
 
             IDictionary<string, object> pros = new Dictionary<string, object>();
             pros.Add("Key", hashCode);
@@ -310,9 +323,9 @@ namespace NHibernate.Caches.MongoDBCache
         public void Remove(object key)
         {
             string hashCode = GetAlternateKeyHash(key);
-            GenerateTableName(key);
+            string tableName = GenerateTableName(key);
             Console.WriteLine(string.Format("Remove------Key:{0}", hashCode));
-            IMongoCollection<Document> collection = db.GetCollection<Document>(TableName);
+            IMongoCollection<Document> collection = db.GetCollection<Document>(tableName);
             Document document = new Document("Key", hashCode);
             collection.Remove(document);
         }
@@ -362,12 +375,35 @@ namespace NHibernate.Caches.MongoDBCache
 
     public class SerializeHelper
     {
+        /// <summary>
+        /// Reads back only the types that the cache stores: NHibernate's cache entries and the plain values in them.
+        /// </summary>
+        private sealed class CachedTypesBinder : SerializationBinder
+        {
+            private static readonly HashSet<System.Type> CachedTypes = new HashSet<System.Type>
+            {
+                typeof(CacheEntry), typeof(CollectionCacheEntry), typeof(CachedItem), typeof(CacheLock), typeof(List<object>),
+                typeof(long), typeof(Guid), typeof(DateTimeOffset),
+                LazyPropertyInitializer.UnfetchedProperty.GetType(), BackrefPropertyAccessor.Unknown.GetType()
+            };
+
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !(type.IsEnum || CachedTypes.Contains(type)))
+                {
+                    throw new SerializationException(string.Format("{0} is not a cached type", typeName));
+                }
+                return type;
+            }
+        }
+
         public static T BinaryDeSerialize<T>(byte[] serializedObject)
         {
             System.IO.MemoryStream memStream = new System.IO.MemoryStream();
             memStream.Write(serializedObject, 0, serializedObject.Length);
             memStream.Seek(0, System.IO.SeekOrigin.Begin);
-            object deserialized = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(memStream);
+            object deserialized = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new CachedTypesBinder() }.Deserialize(memStream);
             memStream.Close();
             memStream.Dispose();
 

@@ -9,8 +9,8 @@ namespace Examples
     public static class MongoDBStartExample
     {
         /// <summary>
-        /// Examples.exe 004 [mongoPath]: mongoPath is a folder whose path holds a drive such as C: (the code takes the
-        /// drive from the text before the first ':'); by default a new one in the temporary folder.
+        /// Examples.exe 004 [mongoPath]: mongoPath is a folder, its drive (such as C:) taken from the text before the first
+        /// ':' where there is one; by default a new one in the temporary folder.
         /// </summary>
         public static void Run(string[] args)
         {

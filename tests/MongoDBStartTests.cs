@@ -74,9 +74,39 @@ namespace Tests
         }
 
         [Fact]
-        public void StartMongoDBNeedsADriveInItsPath()
+        public void StartMongoDBTakesAFolderWithoutADriveAsANetworkPathIs()
         {
-            Assert.ThrowsAny<ArgumentException>(() => MongoDBStart.StartMongoDB(Path.GetTempPath()));
+            Server.Stop();
+            var share = Path.Combine(Path.GetTempPath(), "proofs-tests", "share", "mongodb");
+            Directory.CreateDirectory(share);
+            Environment.CurrentDirectory = share;
+            try
+            {
+                MongoDBStart.StartMongoDB(share);
+                Assert.NotEmpty(Process.GetProcessesByName("mongod"));
+            }
+            finally
+            {
+                Server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StartMongoDBKeepsReadingTheServersOutputOnceItListens()
+        {
+            Server.Stop();
+            var folder = Path.Combine(Path.GetDirectoryName(Server.MongoPath), "chatty");
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+            var logged = Path.Combine(folder, "logged");
+            File.Delete(logged);
+            File.WriteAllText(Path.Combine(folder, "mongod"), "#!/bin/sh\necho waiting for connections on port 27017\nseq 200000\ntouch logged\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(folder, "mongod") + "\"").WaitForExit();
+
+            MongoDBStart.StartMongoDB(folder);
+
+            for (var i = 0; i < 100 && !File.Exists(logged); i++) Thread.Sleep(100);
+            Assert.True(File.Exists(logged));
         }
 
         [Fact]

@@ -47,8 +47,8 @@ namespace MongoDB
                 mongoDataFullName = mongoPath.Trim().Trim('\\').Trim('/').Trim() + "\\data";
             }
             // Drive letter is everything before the first ':' of the full path, so "D:\mongo"
-            // gives "D". A path without ':' throws here.
-            string mongodCDNumber = mongodDirectoryInfo.FullName.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodDirectoryInfo.FullName.IndexOf(':'));
+            // gives "D". A network path has no ':' and no drive to select.
+            string mongodCDNumber = mongodDirectoryInfo.FullName.IndexOf(':') < 0 ? string.Empty : mongodDirectoryInfo.FullName.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodDirectoryInfo.FullName.IndexOf(':'));
             //如果服务未启动则启动。先判断是否已经启动，已经启动则不启动。
             if (Process.GetProcessesByName("mongod").Length == 0)
             {
@@ -70,7 +70,8 @@ namespace MongoDB
                 //启动数据库
                 cmdQuequ = new Queue<string>(4);
                 // cmd's cd does not switch drives, so the drive is selected first.
-                cmdQuequ.Enqueue(mongodCDNumber + ":");
+                if (mongodCDNumber.Length > 0)
+                    cmdQuequ.Enqueue(mongodCDNumber + ":");
                 cmdQuequ.Enqueue("cd \"" + mongodDirectoryInfo.FullName + "\"");
                 cmdQuequ.Enqueue("mongod.exe -dbpath \"" + mongoDataFullName + "\"");
                 cmdQuequ.Enqueue("exit");
@@ -87,14 +88,15 @@ namespace MongoDB
             // The object parameter matches ParameterizedThreadStart, so this can run on its own
             // thread.
             string mongodPath = mongoPathObj.ToString();
-            string mongodCDNumber = mongodPath.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodPath.IndexOf(':'));
+            string mongodCDNumber = mongodPath.IndexOf(':') < 0 ? string.Empty : mongodPath.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodPath.IndexOf(':'));
             while (true)
             {
                 // Waits 300 s (5 minutes) before every round, including the first.
                 Thread.Sleep(300 * 1000);
 
                 Queue<string> cmdQuequeInit = new Queue<string>(6);
-                cmdQuequeInit.Enqueue(mongodCDNumber + ":");
+                if (mongodCDNumber.Length > 0)
+                    cmdQuequeInit.Enqueue(mongodCDNumber + ":");
                 cmdQuequeInit.Enqueue("cd \"" + mongodPath + "\"");
                 // Later lines reach the mongo shell through the same input. The first exit leaves
                 // the shell, the second closes cmd.
@@ -158,6 +160,10 @@ namespace MongoDB
                         break;
                     }
                 }
+                // mongod goes on writing its log; the rest of its output is read and dropped, so
+                // that it never blocks on a full pipe.
+                p.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+                p.StandardError.BaseStream.CopyToAsync(Stream.Null);
                 DateTime nowDateTime = DateTime.Now;
                 // The suffix joins year, month and day unpadded: month 3, day 5 ends in "35".
                 string errorPath = string.Format("C:\\DrugSupervise\\DrugSuperviseLog\\InitDBError_{0}{1}{2}.log", nowDateTime.Year, nowDateTime.Month, nowDateTime.Day);

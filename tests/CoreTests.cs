@@ -227,7 +227,8 @@ namespace Tests
             person.CopyTo(copy, new[] { "Age" });
             Assert.Equal("Bob", copy.Name);
             Assert.Equal(30, copy.Age);
-            Assert.Throws<NullReferenceException>(() => person.CopyTo(copy, new[] { "Unknown" }));
+            person.CopyTo(copy, new[] { "Unknown", "Name" });
+            Assert.Equal("Ann", copy.Name);
 
             var resource = new Resource();
             ((object)resource).Dispose();
@@ -326,6 +327,7 @@ namespace Tests
         {
             Assert.Equal("Orders/Items", "Orders(1)/Items(2)".RemoveODataParameter());
             Assert.Equal("(1)Orders", "(1)Orders".RemoveODataParameter());
+            Assert.Equal("Orders)/Items", "Orders)/Items(2)".RemoveODataParameter());
             Assert.True("a/b/".IsEqualUriPath("a/b"));
             Assert.False("a/B".IsEqualUriPath("a/b"));
         }

@@ -42,9 +42,11 @@ namespace MELSALIO.OIP.Common.Core
             foreach (var property in changedProperties)
             {
                 // Names must match a public property declared on T, case-sensitive. Properties
-                // that exist only on a derived runtime type are not found, and an unknown name
-                // leaves propertyInfo null.
+                // that exist only on a derived runtime type are not found; they and unknown names
+                // are skipped.
                 var propertyInfo = requiredType.GetProperty(property);
+                if (propertyInfo == null)
+                    continue;
 
                 var value = propertyInfo.GetValue(source);
                 propertyInfo.SetValue(destination, value);

@@ -9,8 +9,9 @@ namespace MELSALIO.OIP.Common.Core.Text
             if (!string.IsNullOrEmpty(str))
             {
                 // Removes every "(...)" group; for example, "Orders(1)/Items(2)" becomes
-                // "Orders/Items". The loop stops when '(' is missing or is the first character.
-                for (int iBegin = str.IndexOf('('), iEnd = str.IndexOf(')'); (iBegin > 0) && (iEnd > 0); iBegin = str.IndexOf('('), iEnd = str.IndexOf(')'))
+                // "Orders/Items". The loop stops when '(' is missing or is the first character, or
+                // no ')' follows it.
+                for (int iBegin = str.IndexOf('('), iEnd = str.IndexOf(')', iBegin + 1); (iBegin > 0) && (iEnd > 0); iBegin = str.IndexOf('('), iEnd = str.IndexOf(')', iBegin + 1))
                 {
                     str = str.Remove(iBegin, iEnd - iBegin + 1);
                 }

@@ -44,7 +44,7 @@ namespace Tests
             relation.SubjectLink = "http://example.com/b";
             Assert.Empty(Errors(relation));
 
-            Assert.Equal(new[] { "The field Name must match the regular expression '^[\\w|-]{1,64}$'." }, Errors(new Tenant { Name = "acme corp" }));
+            Assert.Equal(new[] { "The field Name must match the regular expression '^[\\w-]{1,64}$'." }, Errors(new Tenant { Name = "acme corp" }));
             Assert.Empty(Errors(new Tenant { Name = "acme-corp" }));
         }
     }

@@ -64,7 +64,7 @@ namespace MELSALIO.OIP.Common.Entities {
     }
 
     public class Storage {
-        [Required, MaxLength(64), RegularExpression(@"^[\w|-]{1,64}$")]
+        [Required, MaxLength(64), RegularExpression(@"^[\w-]{1,64}$")]
         public string Name { get; set; }
         public Collection<Service> Services { get; set; }
     }
@@ -72,7 +72,7 @@ namespace MELSALIO.OIP.Common.Entities {
     public class Tenant {
         [IgnoreDataMember]
         public Guid Id { get; set; }
-        [Required, MaxLength(64), RegularExpression(@"^[\w|-]{1,64}$")]
+        [Required, MaxLength(64), RegularExpression(@"^[\w-]{1,64}$")]
         public string Name { get; set; }
         public Collection<Storage> Storages { get; set; }
     }

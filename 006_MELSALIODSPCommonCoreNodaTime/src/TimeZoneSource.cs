@@ -43,7 +43,7 @@ namespace MELSALIO.DSP.Common.Core.NodaTime
 
         public static System.DateTimeOffset ConvertUtcToLocal(System.DateTimeOffset utcDateTimeOffset, string ianaTimeZone)
         {
-            var instaint = Instant.FromDateTimeOffset(utcDateTimeOffset);
+            var instant = Instant.FromDateTimeOffset(utcDateTimeOffset);
 
             if (!HasTimeZone(ianaTimeZone))
             {
@@ -51,10 +51,9 @@ namespace MELSALIO.DSP.Common.Core.NodaTime
                 throw new ArgumentOutOfRangeException(ianaTimeZone);
             }
             var tz = provider[ianaTimeZone];
-            var zoneDate = instaint.InZone(tz);
+            var zoneDate = instant.InZone(tz);
             // The offset is the zone's offset at that instant.
-            var localDateTimeOffset = zoneDate.ToDateTimeOffset();
-            return localDateTimeOffset;
+            return zoneDate.ToDateTimeOffset();
         }
     }
 }

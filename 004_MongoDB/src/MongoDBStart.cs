@@ -48,7 +48,7 @@ namespace MongoDB
             }
             // Drive letter is everything before the first ':' of the full path, so "D:\mongo"
             // gives "D". A network path has no ':' and no drive to select.
-            string mongodCDNumber = mongodDirectoryInfo.FullName.IndexOf(':') < 0 ? string.Empty : mongodDirectoryInfo.FullName.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodDirectoryInfo.FullName.IndexOf(':'));
+            string mongodDrive = mongodDirectoryInfo.FullName.IndexOf(':') < 0 ? string.Empty : mongodDirectoryInfo.FullName.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodDirectoryInfo.FullName.IndexOf(':'));
             //如果服务未启动则启动。先判断是否已经启动，已经启动则不启动。
             if (Process.GetProcessesByName("mongod").Length == 0)
             {
@@ -60,22 +60,22 @@ namespace MongoDB
                 else
                     mongoDataFullName = new DirectoryInfo(mongoDataFullName).FullName;
                 // 删除 mongod.lock
-                Queue<string> cmdQuequ = new Queue<string>(2);
+                Queue<string> cmdQueue = new Queue<string>(2);
                 string lockFileFullName = mongoDataFullName + "\\mongod.lock";
                 // Removes the lock file before launching mongod.
-                cmdQuequ.Enqueue("if exist \"" + lockFileFullName + "\" del \"" + lockFileFullName + "\"");
-                cmdQuequ.Enqueue("exit");
-                Cmd(cmdQuequ, false);
+                cmdQueue.Enqueue("if exist \"" + lockFileFullName + "\" del \"" + lockFileFullName + "\"");
+                cmdQueue.Enqueue("exit");
+                Cmd(cmdQueue, false);
 
                 //启动数据库
-                cmdQuequ = new Queue<string>(4);
+                cmdQueue = new Queue<string>(4);
                 // cmd's cd does not switch drives, so the drive is selected first.
-                if (mongodCDNumber.Length > 0)
-                    cmdQuequ.Enqueue(mongodCDNumber + ":");
-                cmdQuequ.Enqueue("cd \"" + mongodDirectoryInfo.FullName + "\"");
-                cmdQuequ.Enqueue("mongod.exe -dbpath \"" + mongoDataFullName + "\"");
-                cmdQuequ.Enqueue("exit");
-                Cmd(cmdQuequ, true);
+                if (mongodDrive.Length > 0)
+                    cmdQueue.Enqueue(mongodDrive + ":");
+                cmdQueue.Enqueue("cd \"" + mongodDirectoryInfo.FullName + "\"");
+                cmdQueue.Enqueue("mongod.exe -dbpath \"" + mongoDataFullName + "\"");
+                cmdQueue.Enqueue("exit");
+                Cmd(cmdQueue, true);
             }
         }
 
@@ -88,24 +88,24 @@ namespace MongoDB
             // The object parameter matches ParameterizedThreadStart, so this can run on its own
             // thread.
             string mongodPath = mongoPathObj.ToString();
-            string mongodCDNumber = mongodPath.IndexOf(':') < 0 ? string.Empty : mongodPath.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodPath.IndexOf(':'));
+            string mongodDrive = mongodPath.IndexOf(':') < 0 ? string.Empty : mongodPath.Trim().Trim('\\').Trim('/').Trim().Substring(0, mongodPath.IndexOf(':'));
             while (true)
             {
                 // Waits 300 s (5 minutes) before every round, including the first.
                 Thread.Sleep(300 * 1000);
 
-                Queue<string> cmdQuequeInit = new Queue<string>(6);
-                if (mongodCDNumber.Length > 0)
-                    cmdQuequeInit.Enqueue(mongodCDNumber + ":");
-                cmdQuequeInit.Enqueue("cd \"" + mongodPath + "\"");
+                Queue<string> cmdQueue = new Queue<string>(6);
+                if (mongodDrive.Length > 0)
+                    cmdQueue.Enqueue(mongodDrive + ":");
+                cmdQueue.Enqueue("cd \"" + mongodPath + "\"");
                 // Later lines reach the mongo shell through the same input. The first exit leaves
                 // the shell, the second closes cmd.
-                cmdQuequeInit.Enqueue("mongo");
-                cmdQuequeInit.Enqueue("use admin");
-                cmdQuequeInit.Enqueue("db.runCommand({closeAllDatabases:1})");
-                cmdQuequeInit.Enqueue("exit");
-                cmdQuequeInit.Enqueue("exit");
-                Cmd(cmdQuequeInit, false);
+                cmdQueue.Enqueue("mongo");
+                cmdQueue.Enqueue("use admin");
+                cmdQueue.Enqueue("db.runCommand({closeAllDatabases:1})");
+                cmdQueue.Enqueue("exit");
+                cmdQueue.Enqueue("exit");
+                Cmd(cmdQueue, false);
             }
         }
 

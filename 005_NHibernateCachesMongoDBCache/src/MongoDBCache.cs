@@ -212,29 +212,29 @@ namespace NHibernate.Caches.MongoDBCache
             IDictionary<string, object> pros = new Dictionary<string, object>();
             pros.Add("Key", hashCode);
             Document document = new Document(pros);
-            Document inserted = collection.FindOne(document);
-            if (inserted != null)
+            Document stored = collection.FindOne(document);
+            if (stored != null)
             {
                 try
                 {
-                    byte[] bytes = ((Binary)inserted["Value"]).Bytes;
-                    if (string.Equals(inserted["Type"].ToString(), typeof(CacheEntry).Name, StringComparison.InvariantCultureIgnoreCase))
+                    byte[] bytes = ((Binary)stored["Value"]).Bytes;
+                    if (string.Equals(stored["Type"].ToString(), typeof(CacheEntry).Name, StringComparison.InvariantCultureIgnoreCase))
                     {
                         return SerializeHelper.BinaryDeSerialize<CacheEntry>(bytes);
                     }
-                    else if (string.Equals(inserted["Type"].ToString(), typeof(CachedItem).Name, StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(stored["Type"].ToString(), typeof(CachedItem).Name, StringComparison.InvariantCultureIgnoreCase))
                     {
                         return SerializeHelper.BinaryDeSerialize<CachedItem>(bytes);
                     }
-                    else if (string.Equals(inserted["Type"].ToString(), typeof(List<System.Object>).Name, StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(stored["Type"].ToString(), typeof(List<System.Object>).Name, StringComparison.InvariantCultureIgnoreCase))
                     {
                         return SerializeHelper.BinaryDeSerialize<List<System.Object>>(bytes);
                     }
-                    else if (string.Equals(inserted["Type"].ToString(), typeof(Int64).Name, StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(stored["Type"].ToString(), typeof(Int64).Name, StringComparison.InvariantCultureIgnoreCase))
                     {
                         return SerializeHelper.BinaryDeSerialize<long>(bytes);
                     }
-                    else if (string.Equals(inserted["Type"].ToString(), typeof(CacheLock).Name, StringComparison.InvariantCultureIgnoreCase))
+                    else if (string.Equals(stored["Type"].ToString(), typeof(CacheLock).Name, StringComparison.InvariantCultureIgnoreCase))
                     {
                         return SerializeHelper.BinaryDeSerialize<CacheLock>(bytes);
                     }
@@ -291,26 +291,26 @@ namespace NHibernate.Caches.MongoDBCache
             pros.Add("Key", hashCode);
             Document document = new Document(pros);
 
-            Document inserted = collection.FindOne(document);
+            Document stored = collection.FindOne(document);
             try
             {
-                if (inserted == null)
+                if (stored == null)
                 {
                     IDictionary<string, object> setPros = new Dictionary<string, object>();
                     setPros.Add("Value", SerializeHelper.BinarySerialize(value));
                     setPros.Add("Key", hashCode);
                     setPros.Add("Type", value.GetType().Name);
                     setPros.Add("Date", DateTime.Now.ToString());
-                    inserted = new Document(setPros);
+                    stored = new Document(setPros);
                 }
                 else
                 {
-                    inserted["Value"] = SerializeHelper.BinarySerialize(value);
-                    inserted["Type"] = value.GetType().Name;
-                    inserted["Date"] = DateTime.Now.ToString();
+                    stored["Value"] = SerializeHelper.BinarySerialize(value);
+                    stored["Type"] = value.GetType().Name;
+                    stored["Date"] = DateTime.Now.ToString();
                 }
 
-                collection.Save(inserted);
+                collection.Save(stored);
             }
             catch
             {

@@ -26,10 +26,10 @@ namespace MELSALIO.OIP.Common.Core.Authorization
 
             // Every requirement must be met by at least one claim of the same type; an empty
             // requirement array returns true for any principal that has claims.
-            return ClaimRequirements.All(claim => 
+            return ClaimRequirements.All(requirement => 
                 currentPrincipal.Claims.ToList().Exists(
-                c => string.Equals(c.Type, claim.Type, System.StringComparison.CurrentCultureIgnoreCase)
-                && claim.IsSatisfied(c.Value)));
+                c => string.Equals(c.Type, requirement.Type, System.StringComparison.CurrentCultureIgnoreCase)
+                && requirement.IsSatisfied(c.Value)));
         }
     }
 }
